@@ -75,7 +75,7 @@ static class DynadimPropertyMapper
         model.Schedule.Parameters.Add(scene);
 
         scene = new DynadimScene();
-        scene.Time.Value = new DateTime(2015, 1, 2, 12, 0, 0, 0);
+        scene.Time.Value = new DateTime(2015, 1, 2, LookupTable.GetIntItem(12), 0, 0, 0);
         scene.FadeTime.Value = 87;
         scene.DimLevel.Value = 85;
         model.Schedule.Parameters.Add(scene);

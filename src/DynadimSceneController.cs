@@ -15,6 +15,9 @@ internal class DynadimSceneController : OverrideController
     internal DynadimSceneController(CommLayer.ICommunicationManager commManager) : base(commManager) { }
     protected int SceneCount { get; set; }
 
+    private bool _timeBasedBuffer;
+    private bool _overrideModeBuffer;
+
     #region Update In-Store Data
 
     #region Update By Value
@@ -25,7 +28,7 @@ internal class DynadimSceneController : OverrideController
     /// <param name="sceneNumber"></param>
     /// <param name="node"></param>
     /// <param name="maxNumberOfScenes"></param>
-    public override void WriteSceneEntry(DynadimScriptScene scene, int sceneNumber, NetworkNode node, int maxNumberOfScenes)
+    public override void SetScene(DynadimScriptScene scene, int sceneNumber, NetworkNode node, int maxNumberOfScenes)
     {
         Byte[] temporaryBuffer = new Byte[LookupTable.GetIntItem(11)];
         // Each scene occupies a fixed-size slot after a base address. The Byte cast wraps if the
@@ -50,7 +53,7 @@ internal class DynadimSceneController : OverrideController
     /// <param name="scenes"></param>
     /// <param name="node"></param>
     /// <param name="maxNumberOfScenes"></param>
-    public override void WriteScenes(List<DynadimScriptScene> scenes, NetworkNode node, int maxNumberOfScenes)
+    public override void SetScenes(List<DynadimScriptScene> scenes, NetworkNode node, int maxNumberOfScenes)
     {
         QueueAction(() => WriteCommissioningScenes(scenes, node, maxNumberOfScenes), Utility.FeatureSet.Dynadim.Scenes, ReadWriteStatus.Write, node);
     }
@@ -62,7 +65,7 @@ internal class DynadimSceneController : OverrideController
     /// </summary>
     /// <param name="timeBased"></param>
     /// <param name="node"></param>
-    public override void QueueTimeBasedActions(bool timeBased, NetworkNode node)
+    public override void SetTimeBased(bool timeBased, NetworkNode node)
     {
         // Clears rows from earlier reads so the table reflects only the outcome of this queued
         // sequence.
@@ -182,7 +185,7 @@ internal class DynadimSceneController : OverrideController
     protected override void ApplyTimeBased(NetworkNode node)
     {
         ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (Byte)LookupTable.GetIntItem(14), (Byte)LookupTable.GetIntItem(0),
-            (message) => HandleTimeBasedReply(message), node);
+            (message) => ProcessMessage(message), node);
     }
 
     protected override void ReadScenesBank(NetworkNode node, int maxNumberOfScenes)
@@ -223,7 +226,7 @@ internal class DynadimSceneController : OverrideController
             (message) => ProcessSceneCountMessage(message, maxNumberOfScenes), node);
     }
 
-    protected override void HandleTimeBasedReply(CommunicationMessage message)
+    protected override void ProcessMessage(CommunicationMessage message)
     {
         // Only one bit of the flag byte is tested, so the override bit does not affect this row.
         AddTimeBasedRow(Convert.ToBoolean(message.Data[LookupTable.GetIntItem(1)] & LookupTable.GetIntItem(0)));

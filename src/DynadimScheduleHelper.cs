@@ -9,7 +9,7 @@ using FeatureDynadimmer;
 /// Validates and normalizes a dimming schedule held in a DynadimmerViewModelData; both entry points
 /// throw ArgumentException for any other model type.
 /// </summary>
-internal static class DynadimScheduleHelper
+internal static class DynadimmerScheduleHelper
 {
     internal static void ValidateSchedule(FeatureViewModel viewModel)
     {
@@ -21,7 +21,7 @@ internal static class DynadimScheduleHelper
         }
 
         // Validate that every scene is not earlier than the previous one
-        var ct = new DateTime(2000, 1, 1, model.StartHour, 0, 0);
+        var ct = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, model.StartHour, 0, 0);
         // The running time starts at StartHour on the first day, so a scene before StartHour on
         // that day is also flagged, not only one earlier than its predecessor.
         foreach (var scene in model.Schedule.Parameters)
@@ -132,7 +132,7 @@ internal static class DynadimScheduleHelper
             {
                 // Only the first scene is forced onto StartHour:00 of the first day, after
                 // sorting, so it is the earliest scene.
-                firstScene.Time.Value = new DateTime(2000, 1, 1, model.StartHour, 0, 0, 0);
+                firstScene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, model.StartHour, 0, 0, 0);
                 firstScene.Validate();
             }
         }
@@ -166,7 +166,7 @@ internal static class DynadimScheduleHelper
                     continue;
                 }
 
-                scene.Time.Value = new DateTime(2000, 1, 1, value.Hour, value.Minute, 0, 0);
+                scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, value.Hour, value.Minute, 0, 0);
             }
             else
             {
@@ -180,11 +180,11 @@ internal static class DynadimScheduleHelper
                     var hour = value.Hour;
                     if (model.StartHour - hour < ( hour - (model.EndHour - 1)))
                     {
-                        scene.Time.Value = new DateTime(2000, 1, 1, model.StartHour, 0, 0, 0);
+                        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, model.StartHour, 0, 0, 0);
                     }
                     else 
                     { 
-                        scene.Time.Value = new DateTime(2000, 1, 2, model.EndHour - 1, 0, 0, 0);
+                        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 2, model.EndHour - 1, 0, 0, 0);
                     }
                 }
 
@@ -192,11 +192,11 @@ internal static class DynadimScheduleHelper
                 // equal to the parameter's maximum also stays on day 2.
                 if (scene.Time.Value.Hour < model.EndHour - 1 || scene.Time.Value == scene.Time.Max)
                 {
-                    scene.Time.Value = new DateTime(2000, 1, 2, scene.Time.Value.Hour, scene.Time.Value.Minute, 0, 0);
+                    scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 2, scene.Time.Value.Hour, scene.Time.Value.Minute, 0, 0);
                 }
                 else
                 {
-                    scene.Time.Value = new DateTime(2000, 1, 1, scene.Time.Value.Hour, scene.Time.Value.Minute, 0, 0);
+                    scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, scene.Time.Value.Hour, scene.Time.Value.Minute, 0, 0);
                 }
             }
         }

@@ -11,6 +11,26 @@ using FeatureDynadimmer;
 
 internal class DynadimmerController : DynadimmerScriptBase
 {
+    private int _numberOfScenesRead;
+    private readonly byte[] _sceneAddr = new byte[DynadimmerViewModelData.DEFAULT_MAX_NUMBER_OF_SCENES];
+
+    internal DynadimmerController(ICommunicationManager commManager)
+        : base(commManager)
+    {
+        for (int i = 0; i < _sceneAddr.Length; ++i)
+        {
+            _sceneAddr[i] = (byte)(FeatureList.DYNADIM_SCRIPT_SCENES_MEMORY_BANK_ADDR + i * FeatureList.DYNADIM_SCRIPT_SCENE_SIZE);
+        }
+
+        DataTable midnightLine = new DataTable(Utility.FeatureSet.DynadimLed.MidnightLine);
+        midnightLine.Columns.Add(Utility.FeatureSet.DynadimLed.MidnightLine, typeof(int));
+        FeatureData.Add(Utility.FeatureSet.DynadimLed.MidnightLine, midnightLine);
+
+        DataTable overrideState = new DataTable(Utility.FeatureSet.DynadimLed.Override);
+        overrideState.Columns.Add(Utility.FeatureSet.DynadimLed.Override, typeof(bool));
+        FeatureData.Add(Utility.FeatureSet.DynadimLed.Override, overrideState);
+    }
+
     #region abstract functions
     /// <summary> Read the manual override state </summary>
     /// <param name="node"></param>
@@ -55,7 +75,7 @@ internal class DynadimmerController : DynadimmerScriptBase
         return memoryBanks;
     }
 
-    public override void WriteScenes(List<DynadimScriptScene> scenes, NetworkLayout.NetworkNode node, int maxNumberOfScenes)
+    public override void SetScenes(List<DynadimScriptScene> scenes, NetworkLayout.NetworkNode node, int maxNumberOfScenes)
     {
         List<Action> actions = new List<Action>();
         // Scenes are sorted by time first, so the padding below repeats the latest scene and the
@@ -151,7 +171,7 @@ internal class DynadimmerController : DynadimmerScriptBase
         this.ReadMemoryBank((ushort)FeatureList.DYNADIM_SCRIPT_ON_OFF_BEHAVIOUR_MEMORY_BANK,
                           (byte)FeatureList.DYNADIM_SCRIPT_ON_OFF_BEHAVIOUR_MEMORY_BANK_ADDR,
                           (byte)FeatureList.DYNADIM_SCRIPT_ON_OFF_BEHAVIOUR_SIZE,
-                          (message) => this.ProcessTimeBasedMessage(message),
+                          (message) => this.ProcessMessage(message),
                           node);
     }
 
@@ -201,7 +221,7 @@ internal class DynadimmerController : DynadimmerScriptBase
     {
         byte[] data = new byte[1];
         // Time-based switching is stored as 0x01, and anything else reads back as off in
-        // ProcessTimeBasedMessage.
+        // ProcessMessage.
         data[0] = (byte)(timeBased ? 0x01 : 0x00);
 
         this.UnlockMemoryBank((ushort)FeatureList.DYNADIM_SCRIPT_ON_OFF_BEHAVIOUR_MEMORY_BANK, node);
@@ -210,7 +230,7 @@ internal class DynadimmerController : DynadimmerScriptBase
     }
 
     /// <summary> Write a single scene </summary>
-    public override void WriteScene(DynadimScriptScene scene,
+    public override void SetScene(DynadimScriptScene scene,
         int sceneNumber, NetworkNode node, int maxNumberOfScenes)
     {
         byte sceneHour = (byte)scene.Hour,
@@ -255,7 +275,7 @@ internal class DynadimmerController : DynadimmerScriptBase
     }
 
     /// <summary> Handle the ON and OFF behaviour response </summary>
-    protected override void ProcessTimeBasedMessage(CommunicationMessage message)
+    protected override void ProcessMessage(CommunicationMessage message)
     {
         this.AddTimeBasedRow(message.Data[0] == 0x01);
     }

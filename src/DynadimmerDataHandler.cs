@@ -15,7 +15,7 @@ internal class DynadimmerDataHandler : FeatureDataHandlerBase, IFileDataHandler
 {
 
     public DynadimmerDataHandler(DynadimmerViewModel viewModel)
-        : base(viewModel, FeatureSet.Dynadim)
+        : base(viewModel, new FeatureSet.Dynadim())
     {
         viewModel.DemoPowerLevelChanged += new EventHandler<DemoEventArgs>(viewModel_DemoChanged);
     }
@@ -229,7 +229,7 @@ internal class DynadimmerDataHandler : FeatureDataHandlerBase, IFileDataHandler
 
         if (featureName == FeatureSet.Dynadim.Enabled)
         {
-            TempModel.FeatureEnabled = (bool)data.Rows[0][FeatureSet.Dynadim.Enabled];
+            TempModel.FeatureEnabled = (bool)data.Rows[0][ColumnNameHelper.jt(28831)];
         }
         else if (featureName == FeatureSet.Dynadim.MidnightLine)
         {
@@ -267,7 +267,7 @@ internal class DynadimmerDataHandler : FeatureDataHandlerBase, IFileDataHandler
             {
                 if (data.Rows.Count > 0)
                 {
-                    TempModel.NumberOfScenes = data.Rows[0].Field<int>(FeatureSet.Dynadim.NumberOfScenes);
+                    TempModel.NumberOfScenes = data.Rows[0].Field<int>(ColumnNameHelper.jt(28742));
                 }
             }
         }

@@ -11,6 +11,9 @@ using Utility;
 /// </summary>
 internal class DynadimmerFeature : DynadimmerScriptBase
 {
+    private int _numberOfScenes;
+    private int _numberOfScenesRetreived;
+
     /// <summary class="overloads">
     /// This is a constructor for the class. This constructor uses an ICommunicationManager parameter to communicate to a device on the network.
     /// </summary>
@@ -84,7 +87,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// <param name="scenes">The list of dynadimmer scenes to be queued.</param>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
     /// <param name="maxNumberOfScenes">The maximum amount of scenes allowed to queue.</param>
-    public override void __n5af0acca57065538ce20fc86(List<DynadimScriptScene> scenes, NetworkLayout.NetworkNode node, 
+    public override void SetScenes(List<DynadimScriptScene> scenes, NetworkLayout.NetworkNode node, 
         int maxNumberOfScenes)
     {
         var actionList = new List<Action>();
@@ -153,7 +156,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// <param name="sceneNumber">The scene number corresponding to the scene.</param>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
     /// <param name="maxNumberOfScenes">The maximum amount of scenes allowed to queue.</param>
-    public override void WriteSceneEntry(DynadimScriptScene scene, int sceneNumber, NetworkLayout.NetworkNode node, 
+    public override void SetScene(DynadimScriptScene scene, int sceneNumber, NetworkLayout.NetworkNode node, 
         int maxNumberOfScenes)
     {
         var data = new byte[LookupTable.GetIntItem(14)];
@@ -258,7 +261,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// <param name="node">The NetworkNode of the node to be queued.</param>
     protected override void ApplyTimeBased(NetworkLayout.NetworkNode node)
     {
-        ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (byte)LookupTable.GetIntItem(25), 1, __nbc07fdc0d074166add6118ab, node);
+        ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (byte)LookupTable.GetIntItem(25), 1, ProcessMessage, node);
     }
 
     /// <summary>
@@ -296,7 +299,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// </summary>
     /// <param name="midnightLine">The hour marked at the start of the day.</param>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
-    protected override void __n8b9794607bbcacfe485db95b(int midnightLine, NetworkLayout.NetworkNode node)
+    protected override void WriteMidnightLine(int midnightLine, NetworkLayout.NetworkNode node)
     {
         // MSB goes to the first byte
         var msb = (byte)((midnightLine >> LookupTable.GetIntItem(13)) & LookupTable.GetIntItem(86));
@@ -317,7 +320,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// <param name="timeBased">The boolean value of whether the dynadim scene configuration should be time based or 
     /// sunlight adjusting.</param>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
-    protected override void __n54f6c2c8befae0d0c8ac7725(bool timeBased, NetworkLayout.NetworkNode node)
+    protected override void WriteTimeBased(bool timeBased, NetworkLayout.NetworkNode node)
     {
         // Check if timebased parameter is true. If true, write 1.
         var data = timeBased ? new byte[1] { 1 } : new byte[1];
@@ -356,7 +359,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// This method retrieves the dynadim scene configuration from the device message and sets it to feature data.
     /// </summary>
     /// <param name="message">The CommunicationMessage used to change values from the device.</param>
-    protected override void __nbc07fdc0d074166add6118ab(CommunicationMessage message)
+    protected override void ProcessMessage(CommunicationMessage message)
     {
         // Any nonzero byte counts as time-based.
         AddTimeBasedRow(Convert.ToBoolean(message.Data[0]));

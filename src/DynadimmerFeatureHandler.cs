@@ -14,7 +14,7 @@ using Utility;
 internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandler
 {
     public DynadimmerFeatureHandler(DynadimmerViewModel viewModel)
-        : base(viewModel, FeatureSet.DynadimLed)
+        : base(viewModel, new FeatureSet.DynadimLed())
     {
         // To serve demo mode
         viewModel.DemoPowerLevelChanged += ChangeLightLevel;
@@ -277,9 +277,9 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
         var rowCount = data.Rows.Count;
         // Both conditions must hold for the loop to run, and the break ends it after one pass.
         while (rowCount == 1 &&
-               data.Columns.Contains(FeatureSet.DynadimLed.MinDimLevel))
+               data.Columns.Contains(ColumnNameHelper.jt(30014)))
         {
-            var value = (int) data.Rows[0][FeatureSet.DynadimLed.MinDimLevel];
+            var value = (int) data.Rows[0][ColumnNameHelper.jt(30014)];
             // The node reports arc power. It is converted to the 0 to 100 level held by the model,
             // so it must not be stored raw.
             model.MinDimLevel.Value = Dali.ArcPowerToLightLevel(value);
@@ -314,9 +314,9 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
                     // A fixed date is used because only the hour and minute are stored.
                     // Out-of-range hours or minutes, or a missing or non-int column, throw and
                     // fall to midnight below.
-                    scene.Time.Value = new DateTime(1900, 1, 1, (int)row["Time_Offset_Hours"], (int)row["Time_Offset_Minutes"], 0);
+                    scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, (int)row[ColumnNameHelper.jt(29956)], (int)row[ColumnNameHelper.jt(29966)], 0);
 
-                    if (Enumerable.Range(0,7).Contains((int)row["Time_Offset_Hours"]))
+                    if (Enumerable.Range(0,7).Contains((int)row[ColumnNameHelper.jt(29956)]))
                     {
                         // Hours 0 to 6 are matched here, but adding zero days leaves the time
                         // unchanged, so every scene keeps the same base date whatever its hour.
@@ -328,12 +328,12 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
                         // A bad row does not abort the load. The scene is kept at 00:00 and its
                         // brightness is still read, so one bad time never drops a scene from the
                         // schedule.
-                        scene.Time.Value = new DateTime(1900, 1, 1, 0, 0, 0);
+                        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, 0, 0, 0);
                 }
 
                 // This cast sits outside the try, so a missing or non-int brightness value throws
                 // out of the whole load.
-                scene.DimLevel.Value = (int)row["Scene_Brightness"];
+                scene.DimLevel.Value = (int)row[ColumnNameHelper.jt(29973)];
                 // Stored tables carry no fade column, so fade time is always reset to zero on
                 // load.
                 scene.FadeTime.Value = 0;
@@ -427,9 +427,9 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
         {
             // These column names must match the ones read back in PopulateToTimeCommandTable.
             // Renaming either side breaks the round trip.
-            data.Columns.Add("Time_Offset_Hours", typeof(int));
-            data.Columns.Add("Time_Offset_Minutes", typeof(int));
-            data.Columns.Add("Scene_Brightness", typeof(int));
+            data.Columns.Add(ColumnNameHelper.jt(29956), typeof(int));
+            data.Columns.Add(ColumnNameHelper.jt(29966), typeof(int));
+            data.Columns.Add(ColumnNameHelper.jt(29973), typeof(int));
 
             foreach (var parameter in schedule.Parameters)
             {

@@ -18,6 +18,8 @@ internal abstract class DynadimmerScriptBase : FeatureScript
     /// </summary>
     private const int DIRECT_ARC_POWER_CONTROL = -1;
 
+    protected List<DynadimScriptScene> _scenes;
+
     public abstract void SetScenes(List<DynadimScriptScene> scenes, NetworkNode node, int maxNumberOfScenes);
 
     public abstract void SetScene(DynadimScriptScene scene, int sceneNumber, NetworkNode node, int maxNumberOfScenes);
@@ -49,7 +51,7 @@ internal abstract class DynadimmerScriptBase : FeatureScript
         // them positionally in this order, so the two must change together.
         DataTable scenes = new DataTable(Utility.FeatureSet.Dynadim.Scenes);
         scenes.Columns.Add(ColumnNameHelper.jt(29961), typeof(int));
-        scenes.Columns.Add(ColumnNameHelper.jt(28797), typeof(int));
+        scenes.Columns.Add(ColumnNameHelper.jt(29973), typeof(int));
         scenes.Columns.Add(ColumnNameHelper.jt(29956), typeof(int));
         scenes.Columns.Add(ColumnNameHelper.jt(29966), typeof(int));
         scenes.Columns.Add(ColumnNameHelper.jt(29982), typeof(bool));

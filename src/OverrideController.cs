@@ -36,14 +36,14 @@ internal class OverrideController : DynadimmerFeature
      // Emptying the table before queuing the read means readers see no row, not a stale value,
      // until the reply arrives and adds a fresh one.
      FeatureData[FeatureSet.Dynadim.Override].Clear();
-     QueueAction(() => ReadOverrideBank(node), FeatureSet.Dynadim.Override, ReadWriteStatus.READ, node);
+     QueueAction(() => ReadOverrideBank(node), FeatureSet.Dynadim.Override, ReadWriteStatus.Read, node);
    }
    internal virtual void SetOverrideEnabled(bool overrideEnabled, NetworkNode node)
    {
      // The table stays empty after a write; it only gets a row again after a later refresh reads
      // the device.
      FeatureData[FeatureSet.Dynadim.Override].Clear();
-     QueueAction(() => WriteOverrideCommand(overrideEnabled, node), FeatureSet.Dynadim.Override, ReadWriteStatus.WRITE, node);
+     QueueAction(() => WriteOverrideCommand(overrideEnabled, node), FeatureSet.Dynadim.Override, ReadWriteStatus.Write, node);
    }
    #endregion
    #region CommMessaging

@@ -35,10 +35,10 @@ namespace FeatureDynadimmer
             _time.Max = new DateTime(2015, 1, 2, 7, 0, 0);
 
             _dimLevel.Min = 0;
-            _dimLevel.Max = 85;
+            _dimLevel.Max = LookupTable.GetIntItem(85);
 
             _fadeTime.Min = 0;
-            _fadeTime.Max = 86;
+            _fadeTime.Max = LookupTable.GetIntItem(86);
         }
 
         /// <summary>

@@ -75,7 +75,19 @@ namespace FeatureDynadimmer
         public const int NOT_TIME_BASED_START_HOUR = 15;
         public const int NOT_TIME_BASED_END_HOUR = 10;
 
-        private const int DEFAULT_MAX_NUMBER_OF_SCENES = 5;
+        internal const int DEFAULT_MAX_NUMBER_OF_SCENES = 5;
+
+        public static readonly int DEFAULT_YEAR = LookupTable.GetIntItem(5);
+        public const int DEFAULT_MONTH = 1;
+        public const int DEFAULT_DAY = 1;
+        public const int DEFAULT_HOUR = NOT_TIME_BASED_START_HOUR;
+        public static readonly int MAX_DIM_LEVEL = LookupTable.GetIntItem(85);
+        public static readonly int DEFAULT_DIM_LEVEL = MAX_DIM_LEVEL;
+        public const int DEFAULT_DIM_LEVEL_CHANGE = 10;
+        public const int DEFAULT_TIME_INCREASE = 1;
+        public static readonly int MIN_MIDNIGHT_OFFSET = LookupTable.GetIntItem(83);
+        public static readonly int MAX_MIDNIGHT_OFFSET = LookupTable.GetIntItem(84);
+        public static readonly int MAX_MIN_DIM_LEVEL = MAX_DIM_LEVEL;
 
         public int MaxNumberOfScenes { get; set; }
         public int NumberOfScenes { get; set; }
