@@ -73,7 +73,7 @@ namespace FeatureDynadimmer
         public const int TIME_BASED_END_HOUR = 24;
 
         public const int NOT_TIME_BASED_START_HOUR = 15;
-        public const int NOT_TIME_BASED_END_HOUR = 10;
+        public const int NOT_TIME_BASED_END_HOUR = 8;
 
         internal const int DEFAULT_MAX_NUMBER_OF_SCENES = 5;
 
@@ -98,7 +98,7 @@ namespace FeatureDynadimmer
         public bool ClipToMinDimLevel { get; set; }
 
         /// <summary>
-        /// 15 to 10 spans the night across midnight; the time-based layout covers one whole day, 0
+        /// 15 to 8 spans the night across midnight; the time-based layout covers one whole day, 0
         /// to 24.
         /// </summary>
         public int StartHour => TimeBased.Value ? TIME_BASED_START_HOUR : NOT_TIME_BASED_START_HOUR;
