@@ -261,6 +261,7 @@ public class Host
     private void PrintModel()
     {
         _out.WriteLine($"  enabled {Model.FeatureEnabled}, min level {Model.MinDimLevel.Value} %, midnight {Model.MidnightOffset.Value} min, time-based {Model.TimeBased.Value}, override {Model.OverrideEnabled.Value}, valid {Model.IsValid}");
+        _out.WriteLine($"  device: time-based type {Model.TimeBasedType}, max scenes {Model.MaxNumberOfScenes}, override shown {Model.HasOverride}, fade time {Model.HasFadeTime}, enabled flag {Model.HasEnabled}, clip to min level {Model.ClipToMinDimLevel}, midnight [{Model.MidnightOffset.Min}, {Model.MidnightOffset.Max}]");
         _out.WriteLine($"  schedule {Model.Schedule.Status} {Model.Schedule.StatusMessage}".TrimEnd());
         foreach (DynadimScene scene in Model.Schedule.Parameters)
         {
