@@ -172,12 +172,12 @@ public class JobTests
     [Fact]
     public void J8_ReadingAnLedDriver()
     {
-        var led = Start("led", ScriptTypes.DynadimmerLed, "led.drv");
+        var led = StartText("led", ScriptTypes.DynadimmerLed, File.ReadAllText(Path.Combine("drivers", "led.drv")).Replace("mem 208 3 0 1", "mem 208 3 1 1"));
         led.Run("read");
 
-        Assert.Equal((10, 60, false, false), (led.TempModel.MinDimLevel.Value, led.TempModel.MidnightOffset.Value, led.TempModel.TimeBased.Value, led.TempModel.OverrideEnabled.Value));
-        Assert.Equal("2015-01-01 15:00=100/0,2015-01-01 22:00=80/0,2015-01-02 01:00=50/0,2015-01-02 05:30=100/0", Scenes(led.TempModel));
-        Assert.Contains("read 208@3 x1 -> 0", led.Driver.Log);
+        Assert.Equal((10, 60, true, false), (led.TempModel.MinDimLevel.Value, led.TempModel.MidnightOffset.Value, led.TempModel.TimeBased.Value, led.TempModel.OverrideEnabled.Value));
+        Assert.Equal("2015-01-01 01:00=50/0,2015-01-01 05:30=100/0,2015-01-01 15:00=100/0,2015-01-01 22:00=80/0", Scenes(led.TempModel));
+        Assert.Contains("read 208@3 x1 -> 1", led.Driver.Log);
     }
 
     [Fact]

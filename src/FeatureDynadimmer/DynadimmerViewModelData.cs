@@ -123,11 +123,11 @@ namespace FeatureDynadimmer
 
         public void InitTimeBasedValue()
         {
-            // Only the countrywide type may stay time based; any other type forces the overnight
-            // layout before the steps are rewritten.
-            if (TimeBasedType != DynadimTimeBased.Countrywide)
+            // A fixed mode sets the value (Never gives false, Always gives true); any other type
+            // keeps the value that was read, loaded or chosen, before the steps are rewritten.
+            if (TimeBasedType == DynadimTimeBased.Never || TimeBasedType == DynadimTimeBased.Always)
             {
-                TimeBased.Value = false;
+                TimeBased.Value = TimeBasedType == DynadimTimeBased.Always;
             }
 
             // The steps are reworked on a clone and copied back in one go, so Schedule changes
