@@ -148,7 +148,7 @@ internal class DynadimmerController : DynadimmerScriptBase
     {
         // Response handler will do the actual work of processing the response
         this.ReadCommand(
-            (ushort)FeatureList.DYNADIM_SCRIPT_GET_MANUAL_OVERRIDE_STATE,
+            (ushort)FeatureList.DYNADIM_SCRIPT_QUERY_MIN_DIM_LEVEL,
             (message) => this.ProcessNodeMessage(message, node),
             node);
     }

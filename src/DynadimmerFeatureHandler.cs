@@ -318,9 +318,9 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
 
                     if (Enumerable.Range(0,7).Contains((int)row[ColumnNameHelper.jt(29956)]))
                     {
-                        // Hours 0 to 6 are matched here, but adding zero days leaves the time
-                        // unchanged, so every scene keeps the same base date whatever its hour.
-                        scene.Time.Value = scene.Time.Value.AddDays(0);
+                        // Hours 0 to 6 belong to the next day, so they sort after the evening
+                        // scenes.
+                        scene.Time.Value = scene.Time.Value.AddDays(1);
                     }
                 }
                 catch (Exception)

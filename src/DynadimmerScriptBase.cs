@@ -78,6 +78,7 @@ internal abstract class DynadimmerScriptBase : FeatureScript
         // Old rows are dropped before queuing, so until the read finishes the table is empty, not
         // stale.
         FeatureData[Utility.FeatureSet.Dynadim.Scenes].Clear();
+        FeatureData[Utility.FeatureSet.Dynadim.NumberOfScenes].Clear();
         // The lambda captures node and the count, so the read runs later, when the queue reaches
         // it, with these values.
         QueueAction(() => ApplyScenes(node, maxNumberOfScenes), Utility.FeatureSet.Dynadim.Scenes, ReadWriteStatus.Read, node);

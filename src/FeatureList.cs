@@ -4,7 +4,7 @@
 /// </summary>
 internal static class FeatureList
 {
-    internal const int DYNADIM_SCRIPT_GET_MANUAL_OVERRIDE_STATE = 162;
+    internal const int DYNADIM_SCRIPT_QUERY_MIN_DIM_LEVEL = 162;
 
     internal const int DYNADIM_SCRIPT_SCENES_MEMORY_BANK = 206;
     internal const int DYNADIM_SCRIPT_SCENES_MEMORY_BANK_ADDR = 3;

@@ -27,7 +27,7 @@ internal class OverrideController : DynadimmerFeature
 
       newDataTable = new DataTable(FeatureSet.Dynadim.Override);
       newDataTable.Columns.Add(FeatureSet.Dynadim.Override, typeof(Boolean));
-      FeatureData.Add(FeatureSet.DynadimLed.Override, newDataTable);
+      FeatureData.Add(FeatureSet.Dynadim.Override, newDataTable);
    }
 
    #region Data Storage Maintenance

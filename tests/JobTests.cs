@@ -139,6 +139,9 @@ public class JobTests
         Assert.Equal((true, 15, 45, false, 3), (output.TempModel.FeatureEnabled, output.TempModel.MinDimLevel.Value, output.TempModel.MidnightOffset.Value, output.TempModel.OverrideEnabled.Value, output.TempModel.NumberOfScenes));
         Assert.Equal("2015-01-01 17:00=100/5,2015-01-01 22:30=60/10,2015-01-02 04:00=40/10", Scenes(output.TempModel));
         Assert.Equal(output.TempModel.Schedule.Parameters.Count, output.Model.Schedule.Parameters.Count);
+        output.Driver.Memory[(201, 8)] = 2;
+        output.Run("read");
+        Assert.Equal(2, output.TempModel.NumberOfScenes);
     }
 
     [Fact]
@@ -210,6 +213,8 @@ public class JobTests
         host.Run("override", "on", "load", path);
         Assert.False(host.Model.OverrideEnabled.Value);
         Assert.Equal("2015-01-01 18:00=100/5,2015-01-01 23:00=50/10,2015-01-02 05:00=100/5", Scenes(host.Model));
+        var file = (IFileDataHandler)host.Handler;
+        Assert.True(host.Model.ExtendedEquals(file.SetFeatureData(file.GetFeatureData(true), true, true)));
         File.Delete(path);
     }
 
@@ -225,6 +230,8 @@ public class JobTests
 
         var file = (IFileDataHandler)host.Handler;
         FeatureData data = file.GetFeatureData(true);
+        data.ItemData[FeatureSet.DynadimLed.TimeBased].FeatureData.Rows.Clear();
+        Assert.Equal(Scenes(host.Model), Scenes((DynadimmerViewModelData)file.SetFeatureData(data, true, true)));
         data.ItemData.Remove(FeatureSet.DynadimLed.Override);
         var errors = new List<string>();
         host.Handler.ErrorMessage += (sender, message) => errors.Add(message);

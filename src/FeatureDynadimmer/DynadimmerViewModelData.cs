@@ -60,6 +60,8 @@ namespace FeatureDynadimmer
             MaxNumberOfScenes = model.MaxNumberOfScenes;
             TimeBasedType = model.TimeBasedType;
             NumberOfScenes = model.NumberOfScenes;
+            HasFadeTime = model.HasFadeTime;
+            ClipToMinDimLevel = model.ClipToMinDimLevel;
 
             // base.Copy is called directly, not this class's Copy, so cloning raises no view model
             // changed event.
