@@ -90,14 +90,14 @@ internal class DynadimSceneController : OverrideController
     /// <param name="node"></param>
     internal override void SetOverrideEnabled(bool overrideEnabled, NetworkNode node)
     {
-        // Clears earlier rows for the same reason as in QueueTimeBasedActions.
+        // Clears earlier rows for the same reason as in SetTimeBased.
         FeatureData[Utility.FeatureSet.Dynadim.Override].Clear();
 
         List<Action> actions = new List<Action>();
 
         actions.Add(() => ReadTimeBasedFlags(node));
 
-        // Same pattern as QueueTimeBasedActions: the time-based flag comes from the buffer filled
+        // Same pattern as SetTimeBased: the time-based flag comes from the buffer filled
         // by the preceding read. Both flags share one byte, so changing one must preserve the
         // other.
         actions.Add(() => WriteTimeBasedFlag(node, this._timeBasedBuffer, overrideEnabled));
@@ -182,22 +182,22 @@ internal class DynadimSceneController : OverrideController
     }
     #endregion
 
-    protected override void ApplyTimeBased(NetworkNode node)
+    protected override void ReadTimeBased(NetworkNode node)
     {
         ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (Byte)LookupTable.GetIntItem(14), (Byte)LookupTable.GetIntItem(0),
-            (message) => ProcessMessage(message), node);
+            (message) => ProcessTimeBasedMessage(message), node);
     }
 
-    protected override void ReadScenesBank(NetworkNode node, int maxNumberOfScenes)
+    protected override void ReadSceneCount(NetworkNode node, int maxNumberOfScenes)
     {
         ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (Byte)LookupTable.GetIntItem(13), (Byte)LookupTable.GetIntItem(0),
-            (message) => HandleSceneDataMessage(message, maxNumberOfScenes), node);
+            (message) => HandleSceneCountMessage(message, maxNumberOfScenes), node);
     }
 
-    protected override void ApplyMidnightLine(NetworkNode node)
+    protected override void ReadMidnightLine(NetworkNode node)
     {
         ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (Byte)LookupTable.GetIntItem(11), (Byte)LookupTable.GetIntItem(2),
-            (message) => ProcessStatusMessage(message), node);
+            (message) => ProcessMidnightLineMessage(message), node);
     }
 
     protected override void ReadOverrideBank(NetworkNode node)
@@ -212,21 +212,21 @@ internal class DynadimSceneController : OverrideController
             (message) => ApplyEnabledState(message), node);
     }
 
-    protected override void ApplyMinDimLevel(NetworkNode node)
+    protected override void ReadMinDimLevel(NetworkNode node)
     {
         ReadMemoryBank((ushort)LookupTable.GetIntItem(106), (Byte)LookupTable.GetIntItem(3), (Byte)LookupTable.GetIntItem(0),
-            (message) => ProcessNodeMessage(message, node), node);
+            (message) => ProcessMinDimLevelMessage(message, node), node);
     }
 
-    protected override void ReadSceneCount(NetworkNode node, int maxNumberOfScenes)
+    protected override void ReadSceneData(NetworkNode node, int maxNumberOfScenes)
     {
-        // The read length depends on SceneCount, which HandleSceneDataMessage sets before queuing
+        // The read length depends on SceneCount, which HandleSceneCountMessage sets before queuing
         // this read. The Byte cast truncates lengths above 255.
         ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (Byte)LookupTable.GetIntItem(17), (Byte)(LookupTable.GetIntItem(11) * SceneCount),
-            (message) => ProcessSceneCountMessage(message, maxNumberOfScenes), node);
+            (message) => ProcessSceneDataMessage(message, maxNumberOfScenes), node);
     }
 
-    protected override void ProcessMessage(CommunicationMessage message)
+    protected override void ProcessTimeBasedMessage(CommunicationMessage message)
     {
         // Only one bit of the flag byte is tested, so the override bit does not affect this row.
         AddTimeBasedRow(Convert.ToBoolean(message.Data[LookupTable.GetIntItem(1)] & LookupTable.GetIntItem(0)));
@@ -247,10 +247,10 @@ internal class DynadimSceneController : OverrideController
     /// </summary>
     /// <param name="message"></param>
     /// <param name="maxNumberOfScenes"></param>
-    protected void HandleSceneDataMessage(CommunicationMessage message, int maxNumberOfScenes)
+    protected void HandleSceneCountMessage(CommunicationMessage message, int maxNumberOfScenes)
     {
         // The whole reply byte becomes the count, with no bound check here.
-        // ProcessSceneCountMessage compares it against maxNumberOfScenes.
+        // ProcessSceneDataMessage compares it against maxNumberOfScenes.
         SceneCount = message.Data[LookupTable.GetIntItem(1)];
 
         AddNumberOfScenesRow(SceneCount);
@@ -259,7 +259,7 @@ internal class DynadimSceneController : OverrideController
 
         // The scene read goes into the existing Scenes sub-queue, so it runs after the count reply
         // that set SceneCount and not in parallel with it.
-        actions.Add(() => ReadSceneCount(message.Node, maxNumberOfScenes));
+        actions.Add(() => ReadSceneData(message.Node, maxNumberOfScenes));
 
         QueueActionsToExistingSubQueue(actions, Utility.FeatureSet.Dynadim.Scenes, ReadWriteStatus.Read, message.Node);
     }
@@ -269,7 +269,7 @@ internal class DynadimSceneController : OverrideController
     /// </summary>
     /// <param name="message"></param>
     /// <param name="maxNumberOfScenes"></param>
-    protected override void ProcessSceneCountMessage(CommunicationMessage message, int maxNumberOfScenes)
+    protected override void ProcessSceneDataMessage(CommunicationMessage message, int maxNumberOfScenes)
     {
         bool scenesWithinLimit = (SceneCount > maxNumberOfScenes ? 1 : 0) == LookupTable.GetIntItem(1);
         int dataOffset = LookupTable.GetIntItem(1);
@@ -282,7 +282,7 @@ internal class DynadimSceneController : OverrideController
                 int minute = message.Data[LookupTable.GetIntItem(0) + dataOffset];
                 int dimLevel = message.Data[LookupTable.GetIntItem(2) + dataOffset];
                 // Rebuilds fade from two bytes, high byte first in the expression, mirroring how
-                // WriteSceneEntry splits it.
+                // SetScene splits it.
                 int fade = (message.Data[LookupTable.GetIntItem(4) + dataOffset] << LookupTable.GetIntItem(13)) + message.Data[LookupTable.GetIntItem(3) + dataOffset];
 
                 // Slots whose hour or minute holds the empty marker are skipped. The offset and
@@ -305,7 +305,7 @@ internal class DynadimSceneController : OverrideController
     /// </summary>
     /// <param name="maxNumberOfScenes"></param>
     /// <param name="node"></param>
-    protected override void ApplyScenes(NetworkNode node, int maxNumberOfScenes)
+    protected override void ReadScenes(NetworkNode node, int maxNumberOfScenes)
     {
         // Starts a fresh list so scenes from an earlier read are not duplicated when the new reply
         // is added.
@@ -314,7 +314,7 @@ internal class DynadimSceneController : OverrideController
         // SceneCount is reset here and only becomes meaningful once the count reply arrives.
         SceneCount = LookupTable.GetIntItem(1);
 
-        this.ReadScenesBank(node, maxNumberOfScenes);
+        this.ReadSceneCount(node, maxNumberOfScenes);
     }
     #endregion
 
@@ -388,7 +388,7 @@ internal class DynadimSceneController : OverrideController
 
         // Pads the caller's list in place with placeholder scenes up to the fixed slot count. This
         // way every slot is rewritten and stale entries on the node are overwritten. The
-        // placeholders use the same hour and minute marker that ProcessSceneCountMessage skips on
+        // placeholders use the same hour and minute marker that ProcessSceneDataMessage skips on
         // read-back.
         while (scenesCount < LookupTable.GetIntItem(11))
         {

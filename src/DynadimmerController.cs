@@ -34,7 +34,7 @@ internal class DynadimmerController : DynadimmerScriptBase
     #region abstract functions
     /// <summary> Read the manual override state </summary>
     /// <param name="node"></param>
-    internal void QueueOverrideReset(NetworkLayout.NetworkNode node)
+    internal void QueueOverrideRead(NetworkLayout.NetworkNode node)
     {
         // The table is cleared before queueing so that only the row from this read is present when
         // the response is added.
@@ -102,7 +102,7 @@ internal class DynadimmerController : DynadimmerScriptBase
             }
             DynadimScriptScene sceneToWrite = scene;
             // Converts percent to the device scale 0..254, for example 50 % becomes round(127.0) =
-            // 127 and 100 % becomes 254. ProcessSceneCountMessage applies the inverse.
+            // 127 and 100 % becomes 254. ProcessSceneDataMessage applies the inverse.
             sceneToWrite.DimLevel = (int)Math.Round((scene.DimLevel * 254.0f) / 100.0f);
             // Copied per iteration so each closure gets its own slot number. Capturing sceneIndex
             // would give every action its final value.
@@ -144,55 +144,55 @@ internal class DynadimmerController : DynadimmerScriptBase
     /// Read the minimum dim level
     /// </summary>
     /// <param name="node"></param>
-    protected override void ApplyMinDimLevel(NetworkNode node)
+    protected override void ReadMinDimLevel(NetworkNode node)
     {
         // Response handler will do the actual work of processing the response
         this.ReadCommand(
             (ushort)FeatureList.DYNADIM_SCRIPT_QUERY_MIN_DIM_LEVEL,
-            (message) => this.ProcessNodeMessage(message, node),
+            (message) => this.ProcessMinDimLevelMessage(message, node),
             node);
     }
 
     /// <summary> Read the midnight line from the device </summary>
     /// <param name="node"></param>
-    protected override void ApplyMidnightLine(NetworkNode node)
+    protected override void ReadMidnightLine(NetworkNode node)
     {
         this.ReadMemoryBank((ushort)FeatureList.DYNADIM_SCRIPT_MIDNIGHT_LINE_MEMORY_BANK,
                           (byte)FeatureList.DYNADIM_SCRIPT_MIDNIGHT_LINE_MEMORY_BANK_ADDR,
                           (byte)FeatureList.DYNADIM_SCRIPT_MIDNIGHT_LINE_SIZE,
-                          (message) => this.ProcessStatusMessage(message),
+                          (message) => this.ProcessMidnightLineMessage(message),
                           node);
     }
 
     /// <summary> Read the ON and OFF behaviour from the device </summary>
     /// <param name="node"></param>
-    protected override void ApplyTimeBased(NetworkNode node)
+    protected override void ReadTimeBased(NetworkNode node)
     {
         this.ReadMemoryBank((ushort)FeatureList.DYNADIM_SCRIPT_ON_OFF_BEHAVIOUR_MEMORY_BANK,
                           (byte)FeatureList.DYNADIM_SCRIPT_ON_OFF_BEHAVIOUR_MEMORY_BANK_ADDR,
                           (byte)FeatureList.DYNADIM_SCRIPT_ON_OFF_BEHAVIOUR_SIZE,
-                          (message) => this.ProcessMessage(message),
+                          (message) => this.ProcessTimeBasedMessage(message),
                           node);
     }
 
     /// <summary> Read the scene configuration from the device </summary>
     /// <param name="node"></param>
     /// <param name="maxNumberOfScenes"></param>
-    protected override void ApplyScenes(NetworkNode node, int maxNumberOfScenes)
+    protected override void ReadScenes(NetworkNode node, int maxNumberOfScenes)
     {
         // The counter and list are reset before any read is issued, because the responses for this
         // batch add to them.
         this._numberOfScenesRead = 0;
         _scenes = new List<DynadimScriptScene>();
 
-        // One read per slot. Every response goes to ProcessSceneCountMessage, which counts them
+        // One read per slot. Every response goes to ProcessSceneDataMessage, which counts them
         // until maxNumberOfScenes arrive.
         for (int i = 0; i < maxNumberOfScenes; ++i)
         {
             this.ReadMemoryBank((ushort)FeatureList.DYNADIM_SCRIPT_SCENES_MEMORY_BANK,
                                 (byte)_sceneAddr[i],
                                 (byte)FeatureList.DYNADIM_SCRIPT_SCENE_SIZE,
-                                (message) => ProcessSceneCountMessage(message, maxNumberOfScenes),
+                                (message) => ProcessSceneDataMessage(message, maxNumberOfScenes),
                                 node);
         }
     }
@@ -221,7 +221,7 @@ internal class DynadimmerController : DynadimmerScriptBase
     {
         byte[] data = new byte[1];
         // Time-based switching is stored as 0x01, and anything else reads back as off in
-        // ProcessMessage.
+        // ProcessTimeBasedMessage.
         data[0] = (byte)(timeBased ? 0x01 : 0x00);
 
         this.UnlockMemoryBank((ushort)FeatureList.DYNADIM_SCRIPT_ON_OFF_BEHAVIOUR_MEMORY_BANK, node);
@@ -260,13 +260,13 @@ internal class DynadimmerController : DynadimmerScriptBase
     }
 
     /// <summary> Handle the minimum dim level response </summary>
-    protected override void ProcessNodeMessage(CommunicationMessage message, NetworkNode node)
+    protected override void ProcessMinDimLevelMessage(CommunicationMessage message, NetworkNode node)
     {
         AddMinDimLevelRow(message.Data[0]);
     }
 
     /// <summary> Handle the midnight line response </summary>
-    protected override void ProcessStatusMessage(CommunicationMessage message)
+    protected override void ProcessMidnightLineMessage(CommunicationMessage message)
     {
         // The bytes are swapped because the device sends high byte first and BitConverter reads in
         // machine order (little-endian here). For example 0x01, 0x2C gives 300.
@@ -275,13 +275,13 @@ internal class DynadimmerController : DynadimmerScriptBase
     }
 
     /// <summary> Handle the ON and OFF behaviour response </summary>
-    protected override void ProcessMessage(CommunicationMessage message)
+    protected override void ProcessTimeBasedMessage(CommunicationMessage message)
     {
         this.AddTimeBasedRow(message.Data[0] == 0x01);
     }
 
     /// <summary> Handle a scene response </summary>
-    protected override void ProcessSceneCountMessage(CommunicationMessage message, int maxNumberOfScenes)
+    protected override void ProcessSceneDataMessage(CommunicationMessage message, int maxNumberOfScenes)
     {
         // Inverse of the write scaling, for example 127 / 2.54 = 50 %.
         int sceneDimLevel = (int)Math.Round((float)message.Data[2] / 2.54f);
@@ -351,10 +351,10 @@ internal class DynadimmerController : DynadimmerScriptBase
         // disabled.
         bool enabled = message.Data[0] == 0x00;
 
-        receiveManualOverrideState(enabled);
+        AddManualOverrideStateRow(enabled);
         return;
     }
-    private void receiveManualOverrideState(bool enabled)
+    private void AddManualOverrideStateRow(bool enabled)
     {
         // NOTE: Possible issue because responses are received async, but wil end up here in one at a time order.
         // If two responses are received and we don't clear, we lose the info about which response was for this node

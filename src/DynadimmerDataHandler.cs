@@ -180,7 +180,7 @@ internal class DynadimmerDataHandler : FeatureDataHandlerBase, IFileDataHandler
             DynadimmerFeature script = Script as DynadimmerFeature;
             if (script == null)
                 return;
-            void readFeatureEnabled() => script.QueueStatusRead(ReadNode);
+            void readFeatureEnabled() => script.QueueEnabledRead(ReadNode);
             ExecuteReadWriteFunction(readFeatureEnabled, FeatureSet.Dynadim.Enabled);
         }
     }

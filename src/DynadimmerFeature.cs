@@ -46,7 +46,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// This method queues reading the Dynadim Enabled state from a device.
     /// </summary>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
-    internal void QueueStatusRead(NetworkLayout.NetworkNode node)
+    internal void QueueEnabledRead(NetworkLayout.NetworkNode node)
     {
         // Clears Feature Data of "FeatureData"
         FeatureData[FeatureSet.Dynadim.Enabled].Clear();
@@ -240,28 +240,28 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// This method queues data to retrieve the minimum dim level.
     /// </summary>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
-    protected override void ApplyMinDimLevel(NetworkLayout.NetworkNode node)
+    protected override void ReadMinDimLevel(NetworkLayout.NetworkNode node)
     {
-        ReadCommand(LookupTable.GetIntItem(94), message => ProcessNodeMessage(message, node), node);
+        ReadCommand(LookupTable.GetIntItem(94), message => ProcessMinDimLevelMessage(message, node), node);
     }
 
     /// <summary>
     /// This method queues data to retrieve the midnight line.
     /// </summary>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
-    protected override void ApplyMidnightLine(NetworkLayout.NetworkNode node)
+    protected override void ReadMidnightLine(NetworkLayout.NetworkNode node)
     {
-        // The two bytes read here are decoded by ProcessStatusMessage, with the high byte first.
-        ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (byte)LookupTable.GetIntItem(3), (byte)LookupTable.GetIntItem(2), ProcessStatusMessage, node);
+        // The two bytes read here are decoded by ProcessMidnightLineMessage, with the high byte first.
+        ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (byte)LookupTable.GetIntItem(3), (byte)LookupTable.GetIntItem(2), ProcessMidnightLineMessage, node);
     }
 
     /// <summary>
     /// This method queues data to retrieve the dynadim scene configuration.
     /// </summary>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
-    protected override void ApplyTimeBased(NetworkLayout.NetworkNode node)
+    protected override void ReadTimeBased(NetworkLayout.NetworkNode node)
     {
-        ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (byte)LookupTable.GetIntItem(25), 1, ProcessMessage, node);
+        ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (byte)LookupTable.GetIntItem(25), 1, ProcessTimeBasedMessage, node);
     }
 
     /// <summary>
@@ -269,14 +269,14 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// </summary>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
     /// <param name="maxNumberOfScenes">The maximum amount of scenes allowed to queue.</param>
-    protected override void ApplyScenes(NetworkLayout.NetworkNode node, int maxNumberOfScenes)
+    protected override void ReadScenes(NetworkLayout.NetworkNode node, int maxNumberOfScenes)
     {
-        // Reset the collected scenes and both counters before a new read. ProcessSceneCountMessage
+        // Reset the collected scenes and both counters before a new read. ProcessSceneDataMessage
         // compares the counters to decide when the whole set has arrived.
         _scenes = new List<DynadimScriptScene>();
         _numberOfScenesRetreived = 0;
         _numberOfScenes = 0;
-        ReadScenesBank(node, maxNumberOfScenes);
+        ReadSceneCount(node, maxNumberOfScenes);
     }
 
     /// <summary>
@@ -342,7 +342,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// This method retrieves the midnight line from the device message and sets it to feature data.
     /// </summary>
     /// <param name="message">The CommunicationMessage used to change values from the device.</param>
-    protected override void ProcessStatusMessage(CommunicationMessage message)
+    protected override void ProcessMidnightLineMessage(CommunicationMessage message)
     {
         // The device sends the value high byte first. BitConverter follows the machine's byte
         // order, which is little-endian on the usual platforms, so the two bytes are swapped
@@ -359,7 +359,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// This method retrieves the dynadim scene configuration from the device message and sets it to feature data.
     /// </summary>
     /// <param name="message">The CommunicationMessage used to change values from the device.</param>
-    protected override void ProcessMessage(CommunicationMessage message)
+    protected override void ProcessTimeBasedMessage(CommunicationMessage message)
     {
         // Any nonzero byte counts as time-based.
         AddTimeBasedRow(Convert.ToBoolean(message.Data[0]));
@@ -370,7 +370,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// </summary>
     /// <param name="message">The CommunicationMessage used to read values from the device.</param>
     /// <param name="maxNumberOfScenes">The maximum amount of scenes allowed to queue.</param>
-    protected override void ProcessSceneCountMessage(CommunicationMessage message, int maxNumberOfScenes)
+    protected override void ProcessSceneDataMessage(CommunicationMessage message, int maxNumberOfScenes)
     {
         // Every reply is counted, including empty scenes that are not kept. This lets the count
         // reach _numberOfScenes even when some slots are empty.
@@ -442,7 +442,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
         {
             actionList.Add(() =>
             {
-                ReadSceneCount(node, maxNumberOfScenes);
+                ReadSceneData(node, maxNumberOfScenes);
             });
         }
 
@@ -454,7 +454,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// </summary>
     /// <param name="message">The CommunicationMessage used to read minDimLevel values from the device.</param>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
-    protected override void ProcessNodeMessage(CommunicationMessage message, NetworkLayout.NetworkNode node)
+    protected override void ProcessMinDimLevelMessage(CommunicationMessage message, NetworkLayout.NetworkNode node)
     {
         // A failed command is read again from the memory bank.
         if ((int)message.Result != 1 && message.Type == MessageType.Command)
@@ -465,7 +465,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
             // Queue min Dim level
             QueueActionsToExistingSubQueue(new List<Action>() { () =>
                 {
-                    ReadCommandStatus(node);
+                    ReadMinDimLevelBank(node);
                 }
             }, FeatureSet.Dynadim.MinDimLevel, ReadWriteStatus.WriteGetNewSceneRead, node);
 
@@ -490,11 +490,11 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// This method queues MinDimLevel information to read.
     /// </summary>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
-    protected virtual void ReadCommandStatus(NetworkLayout.NetworkNode node)
+    protected virtual void ReadMinDimLevelBank(NetworkLayout.NetworkNode node)
     {
         ReadMemoryBank((ushort)LookupTable.GetIntItem(102), (byte)LookupTable.GetIntItem(103), 1, message =>
         {
-            ProcessNodeMessage(message, node);
+            ProcessMinDimLevelMessage(message, node);
         }, node);
     }
 
@@ -503,7 +503,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// </summary>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
     /// <param name="maxNumberOfScenes">The maximum amount of scenes allowed to queue.</param>
-    protected virtual void ReadScenesBank(NetworkLayout.NetworkNode node, int maxNumberOfScenes)
+    protected virtual void ReadSceneCount(NetworkLayout.NetworkNode node, int maxNumberOfScenes)
     {
         ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (byte)LookupTable.GetIntItem(14), 1, message =>
         {
@@ -516,11 +516,11 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     /// </summary>
     /// <param name="node">The NetworkNode of the node to be queued.</param>
     /// <param name="maxNumberOfScenes">The maximum amount of scenes allowed to queue.</param>
-    protected virtual void ReadSceneCount(NetworkLayout.NetworkNode node, int maxNumberOfScenes)
+    protected virtual void ReadSceneData(NetworkLayout.NetworkNode node, int maxNumberOfScenes)
     {
         ReadMemoryBank((ushort)LookupTable.GetIntItem(95), (byte)LookupTable.GetIntItem(13), (byte)LookupTable.GetIntItem(14), message =>
         {
-            ProcessSceneCountMessage(message, maxNumberOfScenes);
+            ProcessSceneDataMessage(message, maxNumberOfScenes);
         }, node);
     }
 

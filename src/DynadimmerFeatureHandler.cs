@@ -145,11 +145,10 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
             ExecuteReadWriteFunction(() => { dynadimScript.RequestTimeBased(ReadNode); }, FeatureSet.DynadimLed.TimeBased);
         }
             
-        // Queue an override reset
+        // Queue a read of the override state
         if (MODEL.HasOverride)
         {
-            // Reading queues a reset and not a read of the override state.
-            ExecuteReadWriteFunction(() => { dynadimScript.QueueOverrideReset(ReadNode); }, FeatureSet.DynadimLed.Override);
+            ExecuteReadWriteFunction(() => { dynadimScript.QueueOverrideRead(ReadNode); }, FeatureSet.DynadimLed.Override);
         }
     }
 

@@ -24,25 +24,25 @@ internal abstract class DynadimmerScriptBase : FeatureScript
 
     public abstract void SetScene(DynadimScriptScene scene, int sceneNumber, NetworkNode node, int maxNumberOfScenes);
 
-    protected abstract void ApplyMinDimLevel(NetworkNode node);
+    protected abstract void ReadMinDimLevel(NetworkNode node);
 
-    protected abstract void ApplyMidnightLine(NetworkNode node);
+    protected abstract void ReadMidnightLine(NetworkNode node);
 
-    protected abstract void ApplyTimeBased(NetworkNode node);
+    protected abstract void ReadTimeBased(NetworkNode node);
 
-    protected abstract void ApplyScenes(NetworkNode node, int maxNumberOfScenes);
+    protected abstract void ReadScenes(NetworkNode node, int maxNumberOfScenes);
 
     protected abstract void WriteMidnightLine(int midnightLine, NetworkNode node);
 
     protected abstract void WriteTimeBased(bool timeBased, NetworkNode node);
 
-    protected abstract void ProcessNodeMessage(CommunicationMessage message, NetworkNode node);
+    protected abstract void ProcessMinDimLevelMessage(CommunicationMessage message, NetworkNode node);
 
-    protected abstract void ProcessStatusMessage(CommunicationMessage message);
+    protected abstract void ProcessMidnightLineMessage(CommunicationMessage message);
 
-    protected abstract void ProcessMessage(CommunicationMessage message);
+    protected abstract void ProcessTimeBasedMessage(CommunicationMessage message);
 
-    protected abstract void ProcessSceneCountMessage(CommunicationMessage message, int maxNumberOfScenes);
+    protected abstract void ProcessSceneDataMessage(CommunicationMessage message, int maxNumberOfScenes);
 
     protected DynadimmerScriptBase(CommLayer.ICommunicationManager commManager)
         : base(commManager, null)
@@ -81,25 +81,25 @@ internal abstract class DynadimmerScriptBase : FeatureScript
         FeatureData[Utility.FeatureSet.Dynadim.NumberOfScenes].Clear();
         // The lambda captures node and the count, so the read runs later, when the queue reaches
         // it, with these values.
-        QueueAction(() => ApplyScenes(node, maxNumberOfScenes), Utility.FeatureSet.Dynadim.Scenes, ReadWriteStatus.Read, node);
+        QueueAction(() => ReadScenes(node, maxNumberOfScenes), Utility.FeatureSet.Dynadim.Scenes, ReadWriteStatus.Read, node);
     }
 
     public void RequestMinDimLevel(NetworkNode node)
     {
         FeatureData[Utility.FeatureSet.Dynadim.MinDimLevel].Clear();
-        QueueAction(() => ApplyMinDimLevel(node), Utility.FeatureSet.Dynadim.MinDimLevel, ReadWriteStatus.Read, node);
+        QueueAction(() => ReadMinDimLevel(node), Utility.FeatureSet.Dynadim.MinDimLevel, ReadWriteStatus.Read, node);
     }
 
     public void RequestMidnightLine(NetworkNode node)
     {
         FeatureData[Utility.FeatureSet.Dynadim.MidnightLine].Clear();
-        QueueAction(() => ApplyMidnightLine(node), Utility.FeatureSet.Dynadim.MidnightLine, ReadWriteStatus.Read, node);
+        QueueAction(() => ReadMidnightLine(node), Utility.FeatureSet.Dynadim.MidnightLine, ReadWriteStatus.Read, node);
     }
 
     public void RequestTimeBased(NetworkNode node)
     {
         FeatureData[Utility.FeatureSet.Dynadim.TimeBased].Clear();
-        QueueAction(() => ApplyTimeBased(node), Utility.FeatureSet.Dynadim.TimeBased, ReadWriteStatus.Read, node);
+        QueueAction(() => ReadTimeBased(node), Utility.FeatureSet.Dynadim.TimeBased, ReadWriteStatus.Read, node);
     }
 
     public void SetLightLevel(byte lightLevel, NetworkNode node)
