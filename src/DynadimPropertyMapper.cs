@@ -20,14 +20,14 @@ static class DynadimPropertyMapper
             throw new ArgumentException(FeatureGenerics.FeatureGenericStrings.Validator_ViewModelIsNull);
         }
 
-        var tmp = model as DynadimmerViewModelData;
-        if (tmp == null)
+        var dynadimModel = model as DynadimmerViewModelData;
+        if (dynadimModel == null)
         {
             throw new InvalidCastException(string.Format(FeatureGenerics.FeatureGenericStrings.Validator_ViewModelTypeIncorrect, model.FeatureId));
         }
 
-        ApplyToViewModel(tmp);
-        ApplyToViewModel(properties as IPropertiesDynadimmer, tmp);
+        ApplyToViewModel(dynadimModel);
+        ApplyToViewModel(properties as IPropertiesDynadimmer, dynadimModel);
     }
 
     /// <summary>

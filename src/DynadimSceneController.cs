@@ -30,21 +30,21 @@ internal class DynadimSceneController : OverrideController
     /// <param name="maxNumberOfScenes"></param>
     public override void SetScene(DynadimScriptScene scene, int sceneNumber, NetworkNode node, int maxNumberOfScenes)
     {
-        Byte[] temporaryBuffer = new Byte[LookupTable.GetIntItem(11)];
+        Byte[] sceneBuffer = new Byte[LookupTable.GetIntItem(11)];
         // Each scene occupies a fixed-size slot after a base address. The Byte cast wraps if the
         // computed address exceeds 255.
         Byte memoryAddr = (Byte)(LookupTable.GetIntItem(17) + (sceneNumber * LookupTable.GetIntItem(11)));
 
-        temporaryBuffer[LookupTable.GetIntItem(1)] = (Byte)(scene.Hour & LookupTable.GetIntItem(86));
-        temporaryBuffer[LookupTable.GetIntItem(0)] = (Byte)(scene.Minute & LookupTable.GetIntItem(86));
-        temporaryBuffer[LookupTable.GetIntItem(2)] = (Byte)(scene.DimLevel & LookupTable.GetIntItem(86));
-        temporaryBuffer[LookupTable.GetIntItem(3)] = (Byte)(scene.Fade & LookupTable.GetIntItem(86));
+        sceneBuffer[LookupTable.GetIntItem(1)] = (Byte)(scene.Hour & LookupTable.GetIntItem(86));
+        sceneBuffer[LookupTable.GetIntItem(0)] = (Byte)(scene.Minute & LookupTable.GetIntItem(86));
+        sceneBuffer[LookupTable.GetIntItem(2)] = (Byte)(scene.DimLevel & LookupTable.GetIntItem(86));
+        sceneBuffer[LookupTable.GetIntItem(3)] = (Byte)(scene.Fade & LookupTable.GetIntItem(86));
         // The fade value is split across two bytes, low part then shifted high part, so fades
         // wider than one byte survive the round trip.
-        temporaryBuffer[LookupTable.GetIntItem(4)] = (Byte)((scene.Fade >> LookupTable.GetIntItem(13)) & LookupTable.GetIntItem(86));
+        sceneBuffer[LookupTable.GetIntItem(4)] = (Byte)((scene.Fade >> LookupTable.GetIntItem(13)) & LookupTable.GetIntItem(86));
 
         // This method does not unlock or lock the bank itself. Callers must do that around it.
-        WriteMemoryBank((ushort)LookupTable.GetIntItem(95), memoryAddr, temporaryBuffer, node);
+        WriteMemoryBank((ushort)LookupTable.GetIntItem(95), memoryAddr, sceneBuffer, node);
     }
 
     /// <summary>
@@ -161,21 +161,21 @@ internal class DynadimSceneController : OverrideController
     /// Writes the "time-based" and "scripting override enabled" flags to the feature.
     /// </summary>
     /// <param name="node"></param>
-    /// <param name="timeReference"></param>
+    /// <param name="timeBased"></param>
     /// <param name="overrideEnabled"></param>
-    private void WriteTimeBasedFlag(NetworkNode node, bool timeReference = false, bool overrideEnabled = false)
+    private void WriteTimeBasedFlag(NetworkNode node, bool timeBased = false, bool overrideEnabled = false)
     {
         // Encodes both flags into one byte. Each flag adds its own table item depending on its
         // state.
-        int temporaryBuffer = (timeReference ? LookupTable.GetIntItem(0) : LookupTable.GetIntItem(1));
+        int flags = (timeBased ? LookupTable.GetIntItem(0) : LookupTable.GetIntItem(1));
 
-        temporaryBuffer += (overrideEnabled ? LookupTable.GetIntItem(1) : LookupTable.GetIntItem(2));
+        flags += (overrideEnabled ? LookupTable.GetIntItem(1) : LookupTable.GetIntItem(2));
 
         // The bank is unlocked only around the write and locked again right after.
         UnlockMemoryBank((ushort)LookupTable.GetIntItem(95), node);
 
         Byte[] flagBuffer = new Byte[LookupTable.GetIntItem(0)];
-        flagBuffer[LookupTable.GetIntItem(1)] = (Byte)temporaryBuffer;
+        flagBuffer[LookupTable.GetIntItem(1)] = (Byte)flags;
 
         WriteMemoryBank((ushort)LookupTable.GetIntItem(95), (Byte)LookupTable.GetIntItem(14), flagBuffer, node);
         LockMemoryBank((ushort)LookupTable.GetIntItem(95), node);
@@ -401,13 +401,13 @@ internal class DynadimSceneController : OverrideController
 
         // Scenes are stored in chronological order by hour, then minute. The placeholders sort
         // according to their marker value, not their list position.
-        List<DynadimScriptScene> sortedscenes = scenes.OrderBy(x => x.Hour).ThenBy(x => x.Minute).ToList();
+        List<DynadimScriptScene> sortedScenes = scenes.OrderBy(x => x.Hour).ThenBy(x => x.Minute).ToList();
 
-        for (int sceneIndex = LookupTable.GetIntItem(1); sceneIndex < sortedscenes.Count; sceneIndex += LookupTable.GetIntItem(0))
+        for (int sceneIndex = LookupTable.GetIntItem(1); sceneIndex < sortedScenes.Count; sceneIndex += LookupTable.GetIntItem(0))
         {
             int finalSceneIndex = sceneIndex;
 
-            SetScene(sortedscenes[finalSceneIndex], finalSceneIndex, node, maxNumberOfScenes);
+            SetScene(sortedScenes[finalSceneIndex], finalSceneIndex, node, maxNumberOfScenes);
         }
 
         // Relocks the bank that was unlocked at the start of this method once all slots are

@@ -19,13 +19,13 @@ static class DynadimScheduleMapper
             throw new ArgumentException(FeatureGenerics.FeatureGenericStrings.Validator_ViewModelIsNull);
         }
 
-        var tmp = model as DynadimmerViewModelData;
-        if (tmp == null)
+        var dynadimModel = model as DynadimmerViewModelData;
+        if (dynadimModel == null)
         {
             throw new InvalidCastException(string.Format(FeatureGenerics.FeatureGenericStrings.Validator_ViewModelTypeIncorrect, model.FeatureId));
         }
 
-        ApplyDeviceProperties(properties as IPropertiesDynadimmer, tmp);
+        ApplyDeviceProperties(properties as IPropertiesDynadimmer, dynadimModel);
     }
 
     /// <summary>

@@ -120,7 +120,7 @@ internal class DynadimmerDataHandler : FeatureDataHandlerBase, IFileDataHandler
         // The checks run left to right, so the enabled value is replaced only after the file has
         // passed the mode and scene-count checks. Either failure returns null before any
         // configuration is copied.
-        if (DataConversionIfRequired(data, newTempModel) && ReplaceEnabled(allowLoadingEnabled, data, newTempModel))
+        if (DataFitsDevice(data, newTempModel) && ReplaceEnabled(allowLoadingEnabled, data, newTempModel))
         {
             ReplaceValues(allowLoadingConfiguration, data, newTempModel);
         }
@@ -342,7 +342,7 @@ internal class DynadimmerDataHandler : FeatureDataHandlerBase, IFileDataHandler
         return false;
     }
 
-    private bool DataConversionIfRequired(FeatureData data, DynadimmerViewModelData tempModel)
+    private bool DataFitsDevice(FeatureData data, DynadimmerViewModelData tempModel)
     {
         bool timeBased = (bool)data.ItemData[FeatureSet.Dynadim.TimeBased].FeatureData.Rows[0][FeatureSet.Dynadim.TimeBased];
         // A file is rejected when its time-based flag contradicts a device that is fixed to one
@@ -371,9 +371,8 @@ internal class DynadimmerDataHandler : FeatureDataHandlerBase, IFileDataHandler
     {
         if (allow)
         {
-            // This reads the time-based item, despite the variable's name.
-            FeatureItemData sceneData = data.ItemData[FeatureSet.Dynadim.TimeBased];
-            tempModel.TimeBased.Value = (bool)sceneData.FeatureData.Rows[0][FeatureSet.Dynadim.TimeBased];
+            FeatureItemData timeBasedData = data.ItemData[FeatureSet.Dynadim.TimeBased];
+            tempModel.TimeBased.Value = (bool)timeBasedData.FeatureData.Rows[0][FeatureSet.Dynadim.TimeBased];
 
             FeatureGenerics.ViewModel.ContainerParameter<DynadimScene> tempScenes = ConvertFeatureDataTableToSceneEditorData(data.ItemData[FeatureSet.Dynadim.Scenes].FeatureData);
             tempModel.Schedule.Copy(tempScenes);

@@ -12,7 +12,7 @@ using Utility;
 internal class DynadimmerFeature : DynadimmerScriptBase
 {
     private int _numberOfScenes;
-    private int _numberOfScenesRetreived;
+    private int _numberOfScenesRetrieved;
 
     /// <summary class="overloads">
     /// This is a constructor for the class. This constructor uses an ICommunicationManager parameter to communicate to a device on the network.
@@ -274,7 +274,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
         // Reset the collected scenes and both counters before a new read. ProcessSceneDataMessage
         // compares the counters to decide when the whole set has arrived.
         _scenes = new List<DynadimScriptScene>();
-        _numberOfScenesRetreived = 0;
+        _numberOfScenesRetrieved = 0;
         _numberOfScenes = 0;
         ReadSceneCount(node, maxNumberOfScenes);
     }
@@ -347,12 +347,12 @@ internal class DynadimmerFeature : DynadimmerScriptBase
         // The device sends the value high byte first. BitConverter follows the machine's byte
         // order, which is little-endian on the usual platforms, so the two bytes are swapped
         // before converting. For example, device bytes 0x01, 0x2C give 0x012C = 300.
-        var calibrationValueAsBytes = new byte[LookupTable.GetIntItem(2)];
-        calibrationValueAsBytes[0] = message.Data[1];
-        calibrationValueAsBytes[1] = message.Data[0];
+        var midnightLineAsBytes = new byte[LookupTable.GetIntItem(2)];
+        midnightLineAsBytes[0] = message.Data[1];
+        midnightLineAsBytes[1] = message.Data[0];
 
         // Set midnight line to device's values.
-        AddMidnightLineRow(BitConverter.ToInt16(calibrationValueAsBytes, 0));
+        AddMidnightLineRow(BitConverter.ToInt16(midnightLineAsBytes, 0));
     }
 
     /// <summary>
@@ -374,7 +374,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
     {
         // Every reply is counted, including empty scenes that are not kept. This lets the count
         // reach _numberOfScenes even when some slots are empty.
-        _numberOfScenesRetreived++;
+        _numberOfScenesRetrieved++;
 
         // Convert the lsb and msb sent from the device and convert it to its actual value.
         var sceneNumber = message.Data[0];
@@ -392,7 +392,7 @@ internal class DynadimmerFeature : DynadimmerScriptBase
         // Until the last expected reply arrives, scenes are only collected. When the device
         // reports zero scenes, no scene reads are queued, this point is never reached and no scene
         // rows are added.
-        if (_numberOfScenesRetreived != _numberOfScenes)
+        if (_numberOfScenesRetrieved != _numberOfScenes)
         {
             return;
         }
