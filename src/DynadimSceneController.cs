@@ -405,9 +405,7 @@ internal class DynadimSceneController : OverrideController
 
         for (int sceneIndex = LookupTable.GetIntItem(1); sceneIndex < sortedScenes.Count; sceneIndex += LookupTable.GetIntItem(0))
         {
-            int finalSceneIndex = sceneIndex;
-
-            SetScene(sortedScenes[finalSceneIndex], finalSceneIndex, node, maxNumberOfScenes);
+            SetScene(sortedScenes[sceneIndex], sceneIndex, node, maxNumberOfScenes);
         }
 
         // Relocks the bank that was unlocked at the start of this method once all slots are

@@ -190,7 +190,7 @@ internal class DynadimmerController : DynadimmerScriptBase
         for (int i = 0; i < maxNumberOfScenes; ++i)
         {
             this.ReadMemoryBank((ushort)FeatureList.DYNADIM_SCRIPT_SCENES_MEMORY_BANK,
-                                (byte)_sceneAddr[i],
+                                _sceneAddr[i],
                                 (byte)FeatureList.DYNADIM_SCRIPT_SCENE_SIZE,
                                 (message) => ProcessSceneDataMessage(message, maxNumberOfScenes),
                                 node);
@@ -284,7 +284,7 @@ internal class DynadimmerController : DynadimmerScriptBase
     protected override void ProcessSceneDataMessage(CommunicationMessage message, int maxNumberOfScenes)
     {
         // Inverse of the write scaling, for example 127 / 2.54 = 50 %.
-        int sceneDimLevel = (int)Math.Round((float)message.Data[2] / 2.54f);
+        int sceneDimLevel = (int)Math.Round(message.Data[2] / 2.54f);
 
         byte sceneHour, sceneMinute;
 
@@ -296,12 +296,12 @@ internal class DynadimmerController : DynadimmerScriptBase
         if (_numberOfScenesRead == 0)
         {
             _scenes.Add(new DynadimScriptScene(
-                0, sceneDimLevel, (int)sceneHour, (int)sceneMinute));
+                0, sceneDimLevel, sceneHour, sceneMinute));
         }
         else
         {
             DynadimScriptScene scene = new DynadimScriptScene(
-                0, sceneDimLevel, (int)sceneHour, (int)sceneMinute);
+                0, sceneDimLevel, sceneHour, sceneMinute);
 
             // Check that it does not repeat the previous scene
             if (!_scenes[_scenes.Count - 1].Equals(scene))
@@ -352,7 +352,6 @@ internal class DynadimmerController : DynadimmerScriptBase
         bool enabled = message.Data[0] == 0x00;
 
         AddManualOverrideStateRow(enabled);
-        return;
     }
     private void AddManualOverrideStateRow(bool enabled)
     {

@@ -163,8 +163,7 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
         {
             // The first argument is always 0. Time and dim level must have values or .Value fails
             // here.
-            var dynScene = new DynadimScriptScene(0, scene.DimLevel.Value, scene.Time.Value.Hour, scene.Time.Value.Minute);
-            scenes.Add(dynScene);
+            scenes.Add(new DynadimScriptScene(0, scene.DimLevel.Value, scene.Time.Value.Hour, scene.Time.Value.Minute));
         }
 
         // Midnight line is issued before the scenes, matching the read order.
@@ -240,9 +239,8 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
 
     private void ChangeLightLevel(object sender, DemoEventArgs e)
     {
-        var state = ReadWriteStatus.Success;
         // Demo mode reports success even when the node is skipped below.
-        State = state;
+        State = ReadWriteStatus.Success;
 
         // Only night lights take the demo level. A missing write node is skipped, because the
         // null-conditional compares null with NIGHTLIGHT.
@@ -298,7 +296,7 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
     {
         // The schedule is cloned from the live model and not from the target, so settings other
         // than the scene list come from the live schedule before being copied in.
-        var newSchedule = (ContainerParameter<DynadimScene>) ((Parameter) MODEL.Schedule).Clone();
+        var newSchedule = (ContainerParameter<DynadimScene>)MODEL.Schedule.Clone();
         {
             // Clear the contents of old schedule
             newSchedule.Parameters.Clear();
@@ -340,7 +338,7 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
             newSchedule.Parameters.Add(scene);
         }
 
-        ((Parameter)model.Schedule).Copy(newSchedule);
+        model.Schedule.Copy(newSchedule);
     }
 
     private void PopulateToTimeBasedTable(DataTable data, DynadimmerViewModelData model)
@@ -430,9 +428,8 @@ internal class DynadimmerFeatureHandler : FeatureDataHandlerBase, IFileDataHandl
             data.Columns.Add(ColumnNameHelper.jt(29966), typeof(int));
             data.Columns.Add(ColumnNameHelper.jt(29973), typeof(int));
 
-            foreach (var parameter in schedule.Parameters)
+            foreach (var scene in schedule.Parameters)
             {
-                var scene = parameter;
                 // Only hour, minute and dim level are written. Fade time and the date part of the
                 // scene time are dropped.
                 data.Rows.Add(scene.Time.Value.Hour, scene.Time.Value.Minute, scene.DimLevel.Value);

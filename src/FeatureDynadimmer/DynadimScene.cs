@@ -84,9 +84,9 @@ namespace FeatureDynadimmer
         {
             var value = string.Empty;
 
-            value += string.Format($"{Time.Name}: {Time.Value}{Environment.NewLine}");
-            value += string.Format($"{DimLevel.Name}: {DimLevel.Value}{Environment.NewLine}");
-            value += string.Format($"{FadeTime.Name}: {FadeTime.Value}{Environment.NewLine}");
+            value += $"{Time.Name}: {Time.Value}{Environment.NewLine}";
+            value += $"{DimLevel.Name}: {DimLevel.Value}{Environment.NewLine}";
+            value += $"{FadeTime.Name}: {FadeTime.Value}{Environment.NewLine}";
 
             return value;
         }

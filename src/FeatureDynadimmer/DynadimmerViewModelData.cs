@@ -18,21 +18,21 @@ namespace FeatureDynadimmer
             // below are set.
             FillStartOfGraph = true;
             InitializeParameterDictionary();
-            ((Parameter<int>)Parameters[DynadimParameters.MidnightOffset]).Max = MAX_MIDNIGHT_OFFSET;
-            ((Parameter<int>)Parameters[DynadimParameters.MidnightOffset]).Min = MIN_MIDNIGHT_OFFSET;
-            ((Parameter<int>)Parameters[DynadimParameters.MidnightOffset]).Value = 0;
+            MidnightOffset.Max = MAX_MIDNIGHT_OFFSET;
+            MidnightOffset.Min = MIN_MIDNIGHT_OFFSET;
+            MidnightOffset.Value = 0;
 
-            ((Parameter<int>)Parameters[DynadimParameters.MinDimLevel]).Max = MAX_MIN_DIM_LEVEL;
-            ((Parameter<int>)Parameters[DynadimParameters.MinDimLevel]).Min = 0;
-            ((Parameter<int>)Parameters[DynadimParameters.MinDimLevel]).Value = 0;
+            MinDimLevel.Max = MAX_MIN_DIM_LEVEL;
+            MinDimLevel.Min = 0;
+            MinDimLevel.Value = 0;
 
-            ((Parameter<bool>)Parameters[DynadimParameters.TimeBased]).Value = false;
+            TimeBased.Value = false;
 
             MaxNumberOfScenes = DEFAULT_MAX_NUMBER_OF_SCENES;
 
             _enabled = false;
 
-            ((Parameter<bool>)Parameters[DynadimParameters.Override]).Value = false;
+            OverrideEnabled.Value = false;
 
             TimeBasedType = DynadimTimeBased.Countrywide;
             HasOverride = false;
@@ -205,7 +205,7 @@ namespace FeatureDynadimmer
 
                 // The level wraps through the modulo, so a step one change below MAX_DIM_LEVEL or
                 // more restarts near zero instead of going over the maximum.
-                newScene.DimLevel.Value = (Convert.ToInt32(lastScene.DimLevel.Value) + DEFAULT_DIM_LEVEL_CHANGE) % MAX_DIM_LEVEL;
+                newScene.DimLevel.Value = (lastScene.DimLevel.Value + DEFAULT_DIM_LEVEL_CHANGE) % MAX_DIM_LEVEL;
                 // The new time follows the last step in the list, so this assumes the list is
                 // already in time order; it can land on the next day.
                 newScene.Time.Value = lastScene.Time.Value.AddHours(DEFAULT_TIME_INCREASE);
