@@ -67,7 +67,7 @@ static class DynadimPropertyMapper
         DynadimScene scene;
 
         scene = new DynadimScene();
-        scene.Time.Value = new DateTime(2015, 1, 2, 0, 0, 0, 0);
+        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 2, 0, 0, 0, 0);
         scene.FadeTime.Value = 87;
         // ClipToMinDimLevel is read after the device properties have been applied, so the first
         // scene uses the device's minimum whenever that flag is set.
@@ -75,7 +75,7 @@ static class DynadimPropertyMapper
         model.Schedule.Parameters.Add(scene);
 
         scene = new DynadimScene();
-        scene.Time.Value = new DateTime(2015, 1, 2, LookupTable.GetIntItem(12), 0, 0, 0);
+        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 2, LookupTable.GetIntItem(12), 0, 0, 0);
         scene.FadeTime.Value = 87;
         scene.DimLevel.Value = 85;
         model.Schedule.Parameters.Add(scene);

@@ -58,27 +58,27 @@ static class DynadimScheduleMapper
         DynadimScene scene;
 
         scene = new DynadimScene();
-        scene.Time.Value = new DateTime(2015, 1, 1, LookupTable.GetIntItem(25), 0, 0, 0);
+        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, LookupTable.GetIntItem(25), 0, 0, 0);
         scene.DimLevel.Value = 85;
         model.Schedule.Parameters.Add(scene);
 
         scene = new DynadimScene();
-        scene.Time.Value = new DateTime(2015, 1, 1, LookupTable.GetIntItem(33), 0, 0, 0);
+        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, LookupTable.GetIntItem(33), 0, 0, 0);
         scene.DimLevel.Value = 88;
         model.Schedule.Parameters.Add(scene);
 
         scene = new DynadimScene();
-        scene.Time.Value = new DateTime(2015, 1, 2, 1, 0, 0, 0);
+        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 2, 1, 0, 0, 0);
         scene.DimLevel.Value = 44;
         model.Schedule.Parameters.Add(scene);
 
         scene = new DynadimScene();
-        scene.Time.Value = new DateTime(2015, 1, 2, 3, 43, 0, 0);
+        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 2, 3, 43, 0, 0);
         scene.DimLevel.Value = 67;
         model.Schedule.Parameters.Add(scene);
 
         scene = new DynadimScene();
-        scene.Time.Value = new DateTime(2015, 1, 2, LookupTable.GetIntItem(11), LookupTable.GetIntItem(43), 0, 0);
+        scene.Time.Value = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 2, LookupTable.GetIntItem(11), LookupTable.GetIntItem(43), 0, 0);
         scene.DimLevel.Value = 89;
         model.Schedule.Parameters.Add(scene);
     }

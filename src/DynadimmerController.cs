@@ -219,7 +219,7 @@ internal class DynadimmerController : DynadimmerScriptBase
     /// <param name="node"></param>
     protected override void WriteTimeBased(bool timeBased, NetworkNode node)
     {
-        byte[] data = new byte[1];
+        byte[] data = new byte[FeatureList.DYNADIM_SCRIPT_ON_OFF_BEHAVIOUR_SIZE];
         // Time-based switching is stored as 0x01, and anything else reads back as off in
         // ProcessTimeBasedMessage.
         data[0] = (byte)(timeBased ? 0x01 : 0x00);
@@ -237,7 +237,7 @@ internal class DynadimmerController : DynadimmerScriptBase
              sceneMinutes = (byte)scene.Minute,
              sceneDimLevel = (byte)scene.DimLevel;
         // Only the first three bytes carry data (hour, minute, level). The fourth byte stays zero.
-        byte[] data = new byte[4];
+        byte[] data = new byte[FeatureList.DYNADIM_SCRIPT_SCENE_SIZE];
         data[0] = sceneHour;
         data[1] = sceneMinutes;
         data[2] = sceneDimLevel;
@@ -336,7 +336,7 @@ internal class DynadimmerController : DynadimmerScriptBase
     private void WriteManualOverrideState(bool enabled, NetworkLayout.NetworkNode node)
     {
         // Convert bool into byte and send request
-        byte[] data = new byte[1];
+        byte[] data = new byte[FeatureList.DYNADIM_OVERRIDE_MEMORY_BANK_SIZE];
         // The override byte is inverted: enabled is stored as 0x00 and disabled as 0x01.
         // ReceiveManualOverrideStateResponse reads it with the same mapping.
         data[0] = (byte)(enabled ? 0x00 : 0x01);

@@ -31,8 +31,8 @@ namespace FeatureDynadimmer
 
             // The time range runs from midnight on the first day to 07:00 on the next day, a span
             // of 31 hours, so a schedule can cross midnight.
-            _time.Min = new DateTime(2015, 1, 1, 0, 0, 0);
-            _time.Max = new DateTime(2015, 1, 2, 7, 0, 0);
+            _time.Min = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 1, 0, 0, 0);
+            _time.Max = new DateTime(DynadimmerViewModelData.DEFAULT_YEAR, 1, 2, 7, 0, 0);
 
             _dimLevel.Min = 0;
             _dimLevel.Max = LookupTable.GetIntItem(85);
