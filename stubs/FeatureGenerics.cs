@@ -21,9 +21,3 @@ namespace FeatureGenerics
     {
     }
 }
-
-// The plug-in names these host namespaces in its usings only; a namespace reaches another
-// assembly only through a type in it.
-namespace FeatureGenerics.Api { internal static class Namespace { } }
-namespace FeatureGenerics.Validator { internal static class Namespace { } }
-namespace FeatureGenerics.DeviceConfigLoader { internal static class Namespace { } }

@@ -1,7 +1,6 @@
 using System;
 using FeatureGenerics.ViewModel;
 using Utility;
-using FeatureGenerics.DeviceConfigLoader;
 
 namespace FeatureDynadimmer
 {

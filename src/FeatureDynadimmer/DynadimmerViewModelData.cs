@@ -1,7 +1,5 @@
 using DeviceLayerInterface;
 using FeatureGenerics;
-using FeatureGenerics.Api;
-using FeatureGenerics.Validator;
 using FeatureGenerics.ViewModel;
 using System;
 using System.Collections.Generic;
