@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// This method generates the initial set of terms.
+/// Builds the initial set of catalog entries.
 /// </summary>
 static class FeatureCatalog
 {

@@ -5,7 +5,7 @@ using FeatureGenerics.Interfaces;
 using Dynadim = Utility.FeatureSet.Dynadim;
 
 /// <summary>
-/// This is a ConverterClasss.
+/// Converts stored feature data between the feature versions.
 /// </summary>
 class FeatureConverter : IFeatureConversion
 {

@@ -32,19 +32,19 @@ namespace FeatureDynadimmer
         public static string MinDimLevel { get { return DynadimStrings.DimLimit; } }
 
         /// <summary>
-        /// // Midnight offset
+        /// Midnight offset
         /// </summary>
         public static string MidnightOffset { get { return DynadimStrings.MidnightOffset; } }
         /// <summary>
-        /// //Schedule parameter
+        /// Schedule parameter
         /// </summary>
         public static string Schedule { get { return DynadimStrings.Schedule; } }
         /// <summary>
-        /// // override parameter
+        /// Override parameter
         /// </summary>
         public static string Override { get { return DynadimStrings.Override; } }
         /// <summary>
-        /// // Single scene parameter
+        /// Single scene parameter
         /// </summary>
         public static string Scene { get { return DynadimStrings.Scene; } }
     }
