@@ -31,7 +31,7 @@ internal class DynadimmerController : DynadimmerScriptBase
         FeatureData.Add(Utility.FeatureSet.DynadimLed.Override, overrideState);
     }
 
-    #region abstract functions
+    #region Override state
     /// <summary> Read the manual override state </summary>
     /// <param name="node"></param>
     internal void QueueOverrideRead(NetworkLayout.NetworkNode node)
@@ -57,7 +57,7 @@ internal class DynadimmerController : DynadimmerScriptBase
             , CommLayerInterface.ReadWriteStatus.Write
             , node);
     }
-    #endregion abstract functions
+    #endregion Override state
 
     #region Overrides
     /// <summary> Returns dynadimmer memory banks </summary>

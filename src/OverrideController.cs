@@ -20,7 +20,6 @@ internal class OverrideController : DynadimmerFeature
    /// This creates a data table for the override data and adds it to the feature data.
    /// </summary>
    /// <param name="commManager">Reference to the communication manager object.</param>
-   #endregion
    internal OverrideController(ICommunicationManager commManager) : base(commManager)
    {
       System.Data.DataTable newDataTable;
@@ -29,6 +28,7 @@ internal class OverrideController : DynadimmerFeature
       newDataTable.Columns.Add(FeatureSet.Dynadim.Override, typeof(Boolean));
       FeatureData.Add(FeatureSet.Dynadim.Override, newDataTable);
    }
+   #endregion
 
    #region Data Storage Maintenance
    internal void RefreshOverride(NetworkNode node)
